@@ -76,6 +76,7 @@ namespace Controller.LightingEffectsMultiRegionLib
                 {
                     _deviceDetection.PostDeviceAdded += _deviceDetection_DeviceAdded;
                 }
+                _sysEvents.OnPowerStatusChangedEvent += _sysEvents_OnPowerStatusChangedEvent;
 
                 IsLoaded = true;
             }
@@ -165,7 +166,7 @@ namespace Controller.LightingEffectsMultiRegionLib
             {
                 _logger.Error("Failed to get effect for device:", device.Name);
                 _logger.Info("Adding default");
-                if (!AddLightingEffectsMultiRegion(profile, device) && !_serverStorage.Read(_util.GetFeatureStoragePath(item, profile.ProfileId.ToString()), item.Feature.Id.ToString(), ref item))
+                if (!AddLightingEffectsMultiRegion(profile, device) || !_serverStorage.Read(_util.GetFeatureStoragePath(item, profile.ProfileId.ToString()), item.Feature.Id.ToString(), ref item))
                     return;
             }
 
