@@ -67,6 +67,18 @@ namespace Tests
             Assert.Equal(0u, Saved(Services, Device(1001)).GlobalState);
 
             Assert.Equal(HttpStatusCode.InternalServerError, Put("putglobalstate?handle=5&bState=true").StatusCode);
+
+            DisconnectPort(4);
+            try
+            {
+                output = Lighting(() => Assert.Equal(HttpStatusCode.OK, Put("putglobalstate?handle=1002&bState=false").StatusCode));
+                Assert.Contains("Chroma Box (1002) region 3", output);
+                Assert.DoesNotContain("region 4", output);
+            }
+            finally
+            {
+                DisconnectPort(3);
+            }
         }
 
         [Fact]

@@ -48,11 +48,19 @@ namespace Tests
             Services.Options.AllowOverridingRegistrations = true;
             Program.Register(Services, Storage);
             Services.RegisterInstance<ISystemEvents>(Power);
-            var box = new ChromaBox { Ports = new uint[] { 1, 2, 3, 4 }.Select(id => new ChromaBoxPort { PortID = id, IsConnected = id != 3 }).ToList() };
-            new ServerWriter(Storage).Write(new Utility().GetChromaBoxFilePath(new Device { Product_ID = 3588 }), box.Feature.Name, box);
+            DisconnectPort(3);
             Console.SetOut(_output);
             StartOutput = Lighting(() => Program.Start(Services));
             Client = new HttpClient(new HttpServer(Program.Configure(Services))) { BaseAddress = new Uri("http://localhost/api/lightingeffectsmultiregion/") };
+        }
+
+        /// <summary>
+        /// saves the ChromaBox's ports with all but one connected
+        /// </summary>
+        public static void DisconnectPort(uint portId)
+        {
+            var box = new ChromaBox { Ports = new uint[] { 1, 2, 3, 4 }.Select(id => new ChromaBoxPort { PortID = id, IsConnected = id != portId }).ToList() };
+            new ServerWriter(Storage).Write(new Utility().GetChromaBoxFilePath(new Device { Product_ID = 3588 }), box.Feature.Name, box);
         }
 
         public static Device Device(long handle) => Services.GetInstance<IConfiguratorManager>().FindDevice(handle);

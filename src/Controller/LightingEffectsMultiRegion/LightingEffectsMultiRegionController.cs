@@ -391,6 +391,7 @@ namespace Controller.LightingEffectsMultiRegionLib
 
                 int numRegions = effect.Effects.Count;
                 int finishRegions = 0;
+                IConfiguratorCommand<LightingEffects, bool> lastApplied = null;
                 foreach (var item in effect.Effects)
                 {
                     finishRegions++;
@@ -429,11 +430,13 @@ namespace Controller.LightingEffectsMultiRegionLib
                             _logger.Error($"Failed to apply lighting pac {item.Name}.");
                         }
                     }
+                    lastApplied = val;
                     if (finishRegions == numRegions)
                     {
                         return val;
                     }
                 }
+                return lastApplied;
             }
             catch (Exception)
             {
