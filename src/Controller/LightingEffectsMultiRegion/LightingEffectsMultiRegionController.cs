@@ -43,7 +43,7 @@ namespace Controller.LightingEffectsMultiRegionLib
         private object _lock = new object();
         private IDeviceDetection _deviceDetection = null;
         private IThreadSafeList<ConnectedDevice> _connectedDevices = null;
-        private IDataProfileResolver _profile = null;
+        private IDataProfileResolver _profileResolver = null;
         private IEnumerable<IDataProfileResolver> _profileResolvers = null;
         private ISystemEvents _sysEvents = null;
         private IFeatureManager _featureManager = null;
@@ -64,7 +64,7 @@ namespace Controller.LightingEffectsMultiRegionLib
             _profileResolvers = profileResolvers;
             _sysEvents = sysEvents;
             _lightResolver = lightResolver;
-            _profile = profileResolvers.FirstOrDefault(resolver => resolver.Id == 0);
+            _profileResolver = profileResolvers.FirstOrDefault(resolver => resolver.Id == 0);
             _appSettings = appSettings;
             _account = account;
             _featureManager = featureManager;
@@ -149,7 +149,7 @@ namespace Controller.LightingEffectsMultiRegionLib
 
             var item = new LightingEffectsMultiRegion { Device = device };
 
-            if (_profile == null || !_profile.Get(ref profile))
+            if (_profileResolver == null || !_profileResolver.Get(ref profile))
             {
                 _logger.Error("Failed to get using data _profileResolver");
                 return;
@@ -294,7 +294,7 @@ namespace Controller.LightingEffectsMultiRegionLib
                 Device = device
             };
 
-            if (_profile != null && _profile.Get(ref profile) && profile.ProfileId != Guid.Empty)
+            if (_profileResolver != null && _profileResolver.Get(ref profile) && profile.ProfileId != Guid.Empty)
                 item.Profile = profile;
 
             try
@@ -519,7 +519,7 @@ namespace Controller.LightingEffectsMultiRegionLib
                 Device = device
             };
 
-            if (_profile == null || !_profile.Get(ref profile))
+            if (_profileResolver == null || !_profileResolver.Get(ref profile))
             {
                 _logger.Error("Failed to get using data _profileResolver");
                 return;
