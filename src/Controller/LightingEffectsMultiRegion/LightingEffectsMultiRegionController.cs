@@ -218,7 +218,7 @@ namespace Controller.LightingEffectsMultiRegionLib
 
         [ActionName("putbyfeature")]
         [HttpPut]
-        public new IHttpActionResult Put(long handle, LightingEffects lightingEffect)
+        public IHttpActionResult Put(long handle, LightingEffects lightingEffect)
         {
             var device = _manager.FindDevice(handle);
             var effect = _devices[handle];
