@@ -197,8 +197,7 @@ namespace Controller.LightingEffectsMultiRegionLib
             if (!_devices.ContainsKey(handle))
                 return Content(HttpStatusCode.InternalServerError, "invalid device handle");
 
-            var pair = _devices[handle];
-            return Ok(pair);
+            return Ok(_devices[handle]);
         }
 
         [ActionName("getbydeviceprofile")]
