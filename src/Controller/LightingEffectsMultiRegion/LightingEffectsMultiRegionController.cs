@@ -220,23 +220,22 @@ namespace Controller.LightingEffectsMultiRegionLib
         public IHttpActionResult Put(long handle, LightingEffects lightingEffect)
         {
             var device = _manager.FindDevice(handle);
-            var effect = _devices[handle];
+            var item = _devices[handle];
 
             uint regionId = lightingEffect.RegionId;
             if (regionId == 0)
             {
-                effect.GlobalEffect = lightingEffect;
+                item.GlobalEffect = lightingEffect;
             }
             else
             {
-                var regionIndex = effect.Effects.FindIndex(x => x.RegionId.Equals(regionId));
+                var regionIndex = item.Effects.FindIndex(x => x.RegionId.Equals(regionId));
                 if (regionIndex >= 0)
                 {
-                    effect.Effects[regionIndex] = lightingEffect;
+                    item.Effects[regionIndex] = lightingEffect;
                 }
             }
 
-            var item = effect;
             item.Device = device;
             item.Profile = lightingEffect.Profiles.FirstOrDefault();
 
