@@ -83,7 +83,7 @@ namespace Controller.LightingEffectsMultiRegionLib
         }
 
         /// <summary>
-        /// PostDeviceAdded callback handler
+        /// OnCompletedPreLoadUserSettings callback handler
         /// </summary>
         /// <param name="status"></param>
         private void _OnCompletedPreLoadUserSettings(UserSettingsChangedEnum status)
